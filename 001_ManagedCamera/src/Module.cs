@@ -139,6 +139,7 @@ internal partial class Module
 			 uint p3,
 			 HKEY__ ** p4);
 
+	[DllImport("libc", EntryPoint = "free")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	public static extern unsafe void delete(
 			  void * p0);
@@ -243,6 +244,7 @@ internal partial class Module
 			  ushort* p1,
 			  int p2);
 
+	[DllImport("libc", EntryPoint = "malloc")]
 	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
 	public static extern unsafe void * @new(
 			 uint p0);
@@ -267,6 +269,8 @@ internal partial class Module
 			 void * p0,
 			 uint p1,
 			 void * p2);
+
+	public static bool kg;
 
 	public static unsafe uint SampleGrabberAddRef(ManagedCamera.CSampleGrabberCB* callback)
 	{
@@ -514,5 +518,96 @@ internal partial class Module
 	{
 		// VariantClear releases whatever the variant owns and leaves it empty.
 		Module.VariantClear((tagVARIANT*)variant);
+	}
+
+	/// <summary>
+	/// Builds the graph for the camera at devPath and returns its GCHandle as a 32-bit value, which
+	/// the caller keeps in its native block. Both parts build their graphs here.
+	/// </summary>
+	public static int GraphCreate(String devPath, DirectShow.BufferCB callback)
+	{
+		foreach (DirectShow.VideoInputDevice camera in DirectShow.VideoInputDevice.Devices)
+		{
+			if (camera.DevicePath == devPath)
+				return ((IntPtr)GCHandle.Alloc(
+					new DirectShow.CaptureGraph(camera, callback))).ToInt32();
+		}
+		throw new InvalidOperationException("No video input device at " + devPath);
+	}
+
+	public static unsafe DirectShow.CaptureGraph GraphGet(int * slot)
+	{
+		return (DirectShow.CaptureGraph)((GCHandle) new IntPtr(*slot)).Target;
+	}
+
+	public static unsafe void GraphDestroy(int * slot)
+	{
+		GCHandle handle;
+
+		// The graph is stopped before its handle is freed, so no callback runs afterwards.
+		handle = (GCHandle) new IntPtr(*slot);
+		((DirectShow.CaptureGraph)handle.Target).Stop();
+		handle.Free();
+		*slot = 0;
+	}
+
+	public static unsafe ManagedCamera.UnmanagedVideoResources* ml(
+			 ManagedCamera.UnmanagedVideoResources* resources,
+			 String devPath,
+			 ManagedCamera.VideoCaptureDevice device)
+	{
+		IntPtr callback;
+
+		// The block starts with the CSampleGrabberCB, whose GCHandle slot 12 bytes in roots the
+		// managed device; the graph's handle follows at byte 16. The graph is built first, so when
+		// that throws nothing is rooted yet.
+		callback = (IntPtr)resources;
+		*((int *)((byte*)resources + 16)) = Module.GraphCreate(devPath,
+			(sampleTime, buffer, length) => Module.SampleGrabberBufferCB(
+				(ManagedCamera.CSampleGrabberCB*)callback, sampleTime, (byte*)buffer, length));
+		*((int *)((byte*)resources + 12)) = ((IntPtr)GCHandle.Alloc(device)).ToInt32();
+		return resources;
+	}
+
+	public static unsafe void mr(ManagedCamera.UnmanagedVideoResources* resources)
+	{
+		int hr;
+
+		// A refused Run, as for a camera that another graph runs, throws, so the caller's state
+		// stays unchanged.
+		hr = Module.GraphGet((int *)((byte*)resources + 16)).Run();
+		if (hr < 0)
+			throw new InvalidOperationException(
+				"The capture graph could not be run (0x" + hr.ToString("X8") + ").");
+	}
+
+	public static unsafe void ms(ManagedCamera.UnmanagedVideoResources* resources)
+	{
+		Module.GraphGet((int *)((byte*)resources + 16)).Stop();
+	}
+
+	public static unsafe System.Drawing.Size[] mq(ManagedCamera.UnmanagedVideoResources* resources)
+	{
+		return Module.GraphGet((int *)((byte*)resources + 16)).Camera.Formats;
+	}
+
+	public static unsafe System.Drawing.Size CurrentResolution(
+			 ManagedCamera.UnmanagedVideoResources* resources)
+	{
+		return Module.GraphGet((int *)((byte*)resources + 16)).Camera.CurrentFormat;
+	}
+
+	public static unsafe int SampleGrabberBufferCB(
+			 ManagedCamera.CSampleGrabberCB* callback,
+			 double dblSampleTime,
+			 byte* pBuffer,
+			 int lBufferSize)
+	{
+		GCHandle handle;
+
+		// The GCHandle 12 bytes into the callback object resolves to the managed device.
+		handle = (GCHandle) new IntPtr(*((int *)((byte*)callback + 12)));
+		((ManagedCamera.VideoCaptureDevice)handle.Target).OnSample(dblSampleTime, pBuffer, lBufferSize);
+		return 0;
 	}
 }

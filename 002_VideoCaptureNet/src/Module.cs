@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 [assembly: AssemblyVersion("1.0.1741.31832")]
@@ -13,6 +14,36 @@ internal unsafe partial class Module
 	private const short VT_ERROR = 10;
 	private const int WinModuleSize = 44;
 	private const uint CP_THREAD_ACP = 3;
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	public static extern unsafe void * memset(
+			 void * p0,
+			 int p1,
+			 uint p2);
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	public static extern unsafe void AtlTraceVA(
+			  uint p0,
+			  sbyte * p1,
+			  int p2,
+			  uint p3,
+			  uint p4,
+			  sbyte * p5,
+			  sbyte * p6);
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	public static extern void AtlThrow(
+			  int p0);
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	public static extern unsafe int VariantCopy(
+			  tagVARIANT * p0,
+			  tagVARIANT * p1);
+
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	public static extern unsafe int UnregisterClassA(
+			  sbyte * p0,
+			  HINSTANCE__ * p1);
 
 	/// <summary>
 	/// Compares all 16 bytes and returns 1 or 0 in the BOOL style of the native API.
@@ -114,9 +145,101 @@ internal unsafe partial class Module
 	}
 
 	/// <summary>
+	/// The new interface is AddRef'd before the held one is released, so assigning a pointer to
+	/// itself keeps it alive.
+	/// </summary>
+	public static IUnknown* AssignUnknownPtrBase(ATL.UnknownPtrBase* ptr, IUnknown* lp)
+	{
+		if (lp != null)
+		{
+			Marshal.AddRef((IntPtr)lp);
+		}
+		DestroyUnknownPtrBase(ptr);
+		*(int*)ptr = (int)lp;
+		return lp;
+	}
+
+	public static ATL.InterfacePtrF* AssignInterfacePtrF(ATL.InterfacePtrF* ptr, IUnknown* lp)
+	{
+		AssignUnknownPtrBase((ATL.UnknownPtrBase*)ptr, lp);
+		return ptr;
+	}
+
+	/// <summary>
+	/// Releases the held interface, if any. Every other smart pointer base is destroyed the same way.
+	/// </summary>
+	public static void DestroyUnknownPtrBase(ATL.UnknownPtrBase* ptr)
+	{
+		if (*(int*)ptr != 0)
+		{
+			Marshal.Release(new IntPtr(*(int*)ptr));
+		}
+	}
+
+	public static void DestroyGraphBuilderPtrBase(ATL.GraphBuilderPtrBase* ptr)
+	{
+		DestroyUnknownPtrBase((ATL.UnknownPtrBase*)ptr);
+	}
+
+	public static void DestroySampleGrabberPtrBase(ATL.SampleGrabberPtrBase* ptr)
+	{
+		DestroyUnknownPtrBase((ATL.UnknownPtrBase*)ptr);
+	}
+
+	public static void DestroyBaseFilterPtrBase(ATL.BaseFilterPtrBase* ptr)
+	{
+		DestroyUnknownPtrBase((ATL.UnknownPtrBase*)ptr);
+	}
+
+	public static void DestroyCaptureGraphBuilderPtrBase(ATL.CaptureGraphBuilderPtrBase* ptr)
+	{
+		DestroyUnknownPtrBase((ATL.UnknownPtrBase*)ptr);
+	}
+
+	public static void DestroyInterfacePtrBaseA(ATL.InterfacePtrBaseA* ptr)
+	{
+		DestroyUnknownPtrBase((ATL.UnknownPtrBase*)ptr);
+	}
+
+	public static void DestroyInterfacePtrBaseB(ATL.InterfacePtrBaseB* ptr)
+	{
+		DestroyUnknownPtrBase((ATL.UnknownPtrBase*)ptr);
+	}
+
+	public static void DestroyInterfacePtrBaseC(ATL.InterfacePtrBaseC* ptr)
+	{
+		DestroyUnknownPtrBase((ATL.UnknownPtrBase*)ptr);
+	}
+
+	public static void DestroyInterfacePtrBaseD(ATL.InterfacePtrBaseD* ptr)
+	{
+		DestroyUnknownPtrBase((ATL.UnknownPtrBase*)ptr);
+	}
+
+	public static void DestroyInterfacePtrBaseE(ATL.InterfacePtrBaseE* ptr)
+	{
+		DestroyUnknownPtrBase((ATL.UnknownPtrBase*)ptr);
+	}
+
+	public static void DestroyMediaControlPtrBase(ATL.MediaControlPtrBase* ptr)
+	{
+		DestroyUnknownPtrBase((ATL.UnknownPtrBase*)ptr);
+	}
+
+	public static void DestroyVideoWindowPtrBase(ATL.VideoWindowPtrBase* ptr)
+	{
+		DestroyUnknownPtrBase((ATL.UnknownPtrBase*)ptr);
+	}
+
+	/// <summary>
 	/// A null source copies to null without error. Only a non-null source that yields a null copy
 	/// is treated as out of memory.
 	/// </summary>
+	public static ushort* CopyBstr(ATL.CComBSTR* bstr)
+	{
+		return SysAllocString((ushort*)*(int*)bstr);
+	}
+
 	public static ATL.CComBSTR* CopyConstructBstr(ATL.CComBSTR* bstr, ATL.CComBSTR* src)
 	{
 		*(int*)bstr = (int)CopyBstr(src);
@@ -188,6 +311,11 @@ internal unsafe partial class Module
 		return handle;
 	}
 
+	public static void AttachHandle(ATL.CHandle* handle, void* h)
+	{
+		*(int*)handle = (int)h;
+	}
+
 	public static void* DetachHandle(ATL.CHandle* handle)
 	{
 		void* detached = (void*)*(int*)handle;
@@ -220,6 +348,11 @@ internal unsafe partial class Module
 		*(int*)regKey = 0;
 		AttachRegKey(regKey, DetachRegKey(key));
 		return regKey;
+	}
+
+	public static void AttachRegKey(ATL.CRegKey* regKey, HKEY__* hKey)
+	{
+		*(int*)regKey = (int)hKey;
 	}
 
 	public static HKEY__* DetachRegKey(ATL.CRegKey* regKey)
@@ -299,6 +432,18 @@ internal unsafe partial class Module
 	public static void DestroyVideoResources(Lanrivo.VideoCaptureNet.UnmanagedVideoResources* resources)
 	{
 		DestructVideoResources(resources);
+	}
+
+	/// <summary>
+	/// The graph is stopped and released first, so that no buffer callback runs while the roots are
+	/// freed; then the callback's root and the device's root go, and last the block itself.
+	/// </summary>
+	public static void DestructVideoResources(Lanrivo.VideoCaptureNet.UnmanagedVideoResources* resources)
+	{
+		GraphDestroy((int*)((byte*)resources + 20));
+		ClearSampleGrabberCallbackInstance((Lanrivo.VideoCaptureNet.CSampleGrabberCB*)resources);
+		FreeManagedRoot((ManagedDeviceRoot*)((byte*)resources + 16));
+		delete(resources);
 	}
 
 	public static void ClearSampleGrabberCallbackInstance(Lanrivo.VideoCaptureNet.CSampleGrabberCB* callback)
@@ -432,6 +577,11 @@ internal unsafe partial class Module
 	public static int GetAtomCount(ATL.AtomArray* atoms)
 	{
 		return *(int*)((byte*)atoms + 4);
+	}
+
+	public static ushort* GetAtomAt(ATL.AtomArray* atoms, int i)
+	{
+		return (ushort*)*(int*)atoms + i;
 	}
 
 	/// <summary>

@@ -79,6 +79,19 @@ namespace ManagedCamera
 		private Size ResolutionRep;
 
 		/* Methods */
+		public unsafe VideoCaptureFrameBitmapEventArgs(
+			double dblSampleTime,
+			byte* pBuffer,
+			Size resolution,
+			int lBufferSize) : base()
+		{
+			// The picture is built as VideoCaptureNet's GetBitmap builds it.
+			BitmapRep = new Lanrivo.VideoCaptureNet.VideoCaptureFrameEventArgs(
+				dblSampleTime,pBuffer,resolution,lBufferSize).GetBitmap();
+			SampleTimeRep = dblSampleTime;
+			ResolutionRep = resolution;
+		}
+
 		public Bitmap Bitmap
 		{
 			get
@@ -155,6 +168,24 @@ namespace ManagedCamera
 			{
 				return DevPathRep;
 			}
+		}
+
+		/// <summary>
+		/// One desc a plugged camera, in plug order.
+		/// </summary>
+		public static VideoCaptureDeviceDesc[] GetAvailableDeviceDescs()
+		{
+			DirectShow.VideoInputDevice[] cameras;
+			VideoCaptureDeviceDesc[] descs;
+
+			cameras = DirectShow.VideoInputDevice.Devices;
+			descs = new VideoCaptureDeviceDesc[cameras.Length];
+			for (int i = 0; i < cameras.Length; i++)
+			{
+				descs[i] = new VideoCaptureDeviceDesc(i, cameras[i].FriendlyName,
+					cameras[i].DevicePath, cameras[i].Formats);
+			}
+			return descs;
 		}
 	}
 
@@ -250,6 +281,20 @@ namespace ManagedCamera
 			}
 		}
 
+		public unsafe Size Resolution
+		{
+			get
+			{
+				// The native resolution is read again only after a change was flagged.
+				if (ResolutionHasChanged)
+				{
+					ResolutionCached = Module.CurrentResolution(VideoResources);
+					ResolutionHasChanged = false;
+				}
+				return ResolutionCached;
+			}
+		}
+
 		public unsafe bool Enabled
 		{
 			[return: MarshalAs(UnmanagedType.U1)]
@@ -306,6 +351,20 @@ namespace ManagedCamera
 		}
 
 		/* Destructors */
+		unsafe ~VideoCaptureDevice()
+		{
+			// Capture stops before the callback's root, the graph and the block are freed. A
+			// device whose constructor threw has no block.
+			if (VideoResources != null)
+			{
+				Enabled = false;
+				Module.SampleGrabberDestroy((CSampleGrabberCB *)VideoResources);
+				Module.GraphDestroy((int *)((byte *)VideoResources + 16));
+				Module.delete(VideoResources);
+				VideoResources = null;
+			}
+		}
+
 		public void __dtor()
 		{
 			GC.SuppressFinalize(this);
@@ -315,4 +374,17 @@ namespace ManagedCamera
 				BindingFlags.Instance | BindingFlags.NonPublic).Invoke(this, null);
 		}
 	}
+
+	/// <summary>
+	/// The sample grabber's callback object: 16 bytes, its GCHandle slot at byte 12.
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, Size = 16)]
+	internal struct CSampleGrabberCB { }
+
+	/// <summary>
+	/// A device's 44-byte native block: its CSampleGrabberCB at byte 0 and the graph's GCHandle slot
+	/// at byte 16.
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, Size = 44)]
+	internal struct UnmanagedVideoResources { }
 }

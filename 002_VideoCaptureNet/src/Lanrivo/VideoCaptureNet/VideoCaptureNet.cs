@@ -122,6 +122,15 @@ namespace Lanrivo.VideoCaptureNet
 
 
 		/// <summary>
+		/// One desc a plugged camera, in plug order.
+		/// </summary>
+		public static VideoCaptureDeviceDesc [] GetAvailableDeviceDescs()
+		{
+			return CUSBCamera.FMGetAvailableDeviceDescs();
+		} // GetAvailableDeviceDescs
+
+
+		/// <summary>
 		/// Returns the first listed device, or null when no capture device is present.
 		/// </summary>
 		public static VideoCaptureDeviceDesc GetDefaultDeviceDesc()
@@ -153,6 +162,18 @@ namespace Lanrivo.VideoCaptureNet
 
 	public class VideoCaptureDeviceProperty
 	{
+
+		/// <summary>
+		/// The range is asked once, here; a property that the camera lacks is not Available.
+		/// </summary>
+		unsafe internal VideoCaptureDeviceProperty(VideoCaptureDevice vcd, int videoProcAmpProperty)
+		{
+			VCD = vcd;
+			MyVideoProcAmpProperty = videoProcAmpProperty;
+			AvailableRep = CUSBCamera.FMGetVCDPropertyRange(vcd.GetVideoResources(), videoProcAmpProperty,
+				out MinRep, out MaxRep, out StepRep, out DefaultValueRep, out FlagsRep);
+		} // VideoCaptureDeviceProperty
+
 
 		public bool Available
 		{
@@ -188,6 +209,12 @@ namespace Lanrivo.VideoCaptureNet
 
 		unsafe public int Value
 		{
+			get
+			{
+				UnmanagedVideoResources *ptr = VCD.GetVideoResources();
+				return CUSBCamera.FMGetVCDProperty(ptr, MyVideoProcAmpProperty);
+			} // get
+
 			// Ignored when the property is not available. Otherwise the value is clamped to
 			// Min..Max before it is sent, so with Min 0 and Max 255 a request of 300 sends 255.
 			set
@@ -235,6 +262,32 @@ namespace Lanrivo.VideoCaptureNet
 	[TypeConverter(typeof(ExpandableObjectConverter))]
 	public class VideoCaptureDeviceProperties
 	{
+		/// <summary>
+		/// Builds the ten VideoProcAmp properties by their ids; ToString names the available ones.
+		/// </summary>
+		internal VideoCaptureDeviceProperties(VideoCaptureDevice vcd)
+		{
+			VideoCaptureDeviceProperty [] all = new VideoCaptureDeviceProperty[10];
+			string [] names = {"Brightness", "Contrast", "Hue", "Saturation", "Sharpness", "Gamma", "ColorEnable", "WhiteBalance", "BacklightCompensation", "Gain"};
+			ToStringRep = "";
+			for (int i = 0; i < all.Length; i++)
+			{
+				all[i] = new VideoCaptureDeviceProperty(vcd, i);
+				if (all[i].Available)
+					ToStringRep += (ToStringRep.Length == 0 ? "" : ", ") + names[i];
+			} // for i
+			BrightnessRep = all[0];
+			ContrastRep = all[1];
+			HueRep = all[2];
+			SaturationRep = all[3];
+			SharpnessRep = all[4];
+			GammaRep = all[5];
+			ColorEnableRep = all[6];
+			WhiteBalanceRep = all[7];
+			BacklightCompensationRep = all[8];
+			GainRep = all[9];
+		} // VideoCaptureDeviceProperties
+
 		public VideoCaptureDeviceProperty Brightness
 		{
 			get {return BrightnessRep;}
@@ -337,6 +390,20 @@ namespace Lanrivo.VideoCaptureNet
 
 	public partial class VideoCaptureDevice : IDisposable
 	{
+
+		/// <summary>
+		/// Roots the device to its native resources; the resolution is stored once, here, from the
+		/// camera's current format.
+		/// </summary>
+		unsafe public VideoCaptureDevice(VideoCaptureDeviceDesc desc)
+		{
+			DescRep = desc;
+			VideoResources = CUSBCamera.FMCreateDevice(desc.DevicePath, this);
+			ResolutionCached = CUSBCamera.FMGetResolution(VideoResources);
+			PropertiesRep = new VideoCaptureDeviceProperties(this);
+			ReadyForNext = true;
+		} // VideoCaptureDevice
+
 
 		public virtual void Dispose()
 		{
