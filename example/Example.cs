@@ -34,7 +34,7 @@ class Example
 					picture = e.GetBitmap();
 			};
 			device.Enabled = true;
-			Thread.Sleep(150);
+			Thread.Sleep(200);
 			device.Enabled = false;
 			picture.Save(args[0], ImageFormat.Png);
 			Console.WriteLine("Saved {0}", args[0]);
