@@ -58,7 +58,8 @@ namespace Lanrivo.VideoCaptureNet
 
 			for (int i = 0; i < bytesCount; i++)
 			{
-				bytePtr[i] = BytesRep[i];
+				// Each row starts at a multiple of the bitmap's stride, which pads rows to 4 bytes.
+				bytePtr[i / (ResolutionRep.Width * 3) * data.Stride + i % (ResolutionRep.Width * 3)] = BytesRep[i];
 			} // for i
 
 			result.UnlockBits(data);
@@ -486,12 +487,15 @@ namespace Lanrivo.VideoCaptureNet
 			// The flag is cleared before the event is raised and set again afterwards, so a
 			// handler never gets a second frame while it is still busy with one.
 			ReadyForNext = false;
-		    if (FrameCaptured != null) {
-				FrameCaptured (this, new VideoCaptureFrameEventArgs(dblSampleTime, pBuffer, res, lBufferSize));
+			try {
+			    if (FrameCaptured != null) {
+					FrameCaptured (this, new VideoCaptureFrameEventArgs(dblSampleTime, pBuffer, res, lBufferSize));
+				}
 			}
-
-
-			ReadyForNext = true;
+			finally {
+				// Set again even when a handler throws, so later frames still arrive.
+				ReadyForNext = true;
+			}
 		} // OnSample
 
 
