@@ -231,15 +231,15 @@ internal unsafe partial class Module
 		DestroyUnknownPtrBase((ATL.UnknownPtrBase*)ptr);
 	}
 
-	/// <summary>
-	/// A null source copies to null without error. Only a non-null source that yields a null copy
-	/// is treated as out of memory.
-	/// </summary>
 	public static ushort* CopyBstr(ATL.CComBSTR* bstr)
 	{
 		return SysAllocString((ushort*)*(int*)bstr);
 	}
 
+	/// <summary>
+	/// A null source copies to null without error. Only a non-null source that yields a null copy
+	/// is treated as out of memory.
+	/// </summary>
 	public static ATL.CComBSTR* CopyConstructBstr(ATL.CComBSTR* bstr, ATL.CComBSTR* src)
 	{
 		*(int*)bstr = (int)CopyBstr(src);
