@@ -270,7 +270,7 @@ internal partial class Module
 			 uint p1,
 			 void * p2);
 
-	public static bool kg;
+	public static bool AtlBaseModuleInitFailed;
 
 	public static unsafe uint SampleGrabberAddRef(ManagedCamera.CSampleGrabberCB* callback)
 	{
@@ -306,9 +306,9 @@ internal partial class Module
 	{
 		int result;
 
-		// A reason of 1 is process attach. When Module.kg is set, returning 0 fails the load.
-		// Every other case reports success.
-		if (dwReason==1 && Module.kg)
+		// A reason of 1 is process attach. When the ATL base module's initialisation failed,
+		// returning 0 fails the load. Every other case reports success.
+		if (dwReason==1 && Module.AtlBaseModuleInitFailed)
 			result = 0;
 		else
 			result = 1;
@@ -358,15 +358,15 @@ internal partial class Module
 	}
 
 	public static unsafe void * SafeAllocBufferAllocate(
-			 ATL._ATL_SAFE_ALLOCA_IMPL.bx* manager,
+			 ATL._ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager* manager,
 			 uint nRequestedSize)
 	{
-		ATL._ATL_SAFE_ALLOCA_IMPL.bx.CAtlSafeAllocBufferNode* node;
+		ATL._ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager.CAtlSafeAllocBufferNode* node;
 
 		// Allocates 8 extra bytes for a node header. The header links the block into the manager's
 		// list, whose head is the manager's first field. For example, a request of 100 bytes
 		// mallocs 108 and returns node + 8.
-		node = (ATL._ATL_SAFE_ALLOCA_IMPL.bx.CAtlSafeAllocBufferNode *)
+		node = (ATL._ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager.CAtlSafeAllocBufferNode *)
 				Module.malloc(nRequestedSize + 8);
 
 		// On allocation failure the list head is left unchanged and the caller gets null.
@@ -502,7 +502,7 @@ internal partial class Module
 		return result;
 	}
 
-	public static unsafe void CritSecLockUnlock(ATL.bb* lockPtr)
+	public static unsafe void CritSecLockUnlock(ATL.CComCritSecLock* lockPtr)
 	{
 		// The byte 4 bytes in records whether the section is held. The section is left only when
 		// that byte is set, and the byte is then cleared, so unlocking twice does not leave it
@@ -551,7 +551,7 @@ internal partial class Module
 		*slot = 0;
 	}
 
-	public static unsafe ManagedCamera.UnmanagedVideoResources* ml(
+	public static unsafe ManagedCamera.UnmanagedVideoResources* ConstructVideoResources(
 			 ManagedCamera.UnmanagedVideoResources* resources,
 			 String devPath,
 			 ManagedCamera.VideoCaptureDevice device)
@@ -569,7 +569,7 @@ internal partial class Module
 		return resources;
 	}
 
-	public static unsafe void mr(ManagedCamera.UnmanagedVideoResources* resources)
+	public static unsafe void StartGraph(ManagedCamera.UnmanagedVideoResources* resources)
 	{
 		int hr;
 
@@ -581,12 +581,12 @@ internal partial class Module
 				"The capture graph could not be run (0x" + hr.ToString("X8") + ").");
 	}
 
-	public static unsafe void ms(ManagedCamera.UnmanagedVideoResources* resources)
+	public static unsafe void StopGraph(ManagedCamera.UnmanagedVideoResources* resources)
 	{
 		Module.GraphGet((int *)((byte*)resources + 16)).Stop();
 	}
 
-	public static unsafe System.Drawing.Size[] mq(ManagedCamera.UnmanagedVideoResources* resources)
+	public static unsafe System.Drawing.Size[] GetResolutionCaps(ManagedCamera.UnmanagedVideoResources* resources)
 	{
 		return Module.GraphGet((int *)((byte*)resources + 16)).Camera.Formats;
 	}

@@ -51,7 +51,7 @@ namespace ATL
 	internal struct CTrace { }
 	internal struct CTraceCategory { }
 	internal struct CTraceFileAndLineInfo { }
-	internal struct bb { }
+	internal struct CComCritSecLock { }
 	internal struct UnknownPtr { }
 	internal struct UnknownPtrBase { }
 	internal struct UnknownQIPtr { }
@@ -85,7 +85,7 @@ namespace ATL
 
 	namespace _ATL_SAFE_ALLOCA_IMPL
 	{
-		internal struct bx
+		internal struct CAtlSafeAllocBufferManager
 		{
 			internal struct CAtlSafeAllocBufferNode { }
 		}

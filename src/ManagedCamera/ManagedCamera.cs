@@ -9,12 +9,12 @@ using Microsoft.VisualC;
 namespace ManagedCamera
 {
 	public delegate void VideoCaptureFrameBytesEventHandler(
-			 object __unnamed000,
-			 VideoCaptureFrameBytesEventArgs __unnamed001);
+			 object sender,
+			 VideoCaptureFrameBytesEventArgs e);
 
 	public delegate void VideoCaptureFrameBitmapEventHandler(
-			 object __unnamed000,
-			 VideoCaptureFrameBitmapEventArgs __unnamed001);
+			 object sender,
+			 VideoCaptureFrameBitmapEventArgs e);
 
 	public class VideoCaptureFrameBytesEventArgs : EventArgs
 	{
@@ -211,28 +211,28 @@ namespace ManagedCamera
 			UnmanagedVideoResources* uvr;
 
 			DescRep = vcdd;
-			// Allocates the 44-byte native resource block. If Module.ml throws, b stays false and
-			// the finally block frees the block.
+			// Allocates the 44-byte native resource block. If Module.ConstructVideoResources throws,
+			// constructed stays false and the finally block frees the block.
 			uvr = (UnmanagedVideoResources *)Module.@new(44);
-			bool b = false;
+			bool constructed = false;
 
 			try
 			{
 				if (uvr != null)
 				{
-					uvr = Module.ml(uvr,vcdd.DevPath,this);
-					b=true;
+					uvr = Module.ConstructVideoResources(uvr,vcdd.DevPath,this);
+					constructed=true;
 				}
 				else
 				{
 					// If allocation failed, VideoResources stays null.
 					uvr=null;
-					b=true;
+					constructed=true;
 				}
 			}
 			finally
 			{
-				if (!b)
+				if (!constructed)
 				{
 					Module.delete(uvr);
 				}
@@ -313,12 +313,12 @@ namespace ManagedCamera
 					{
 						// EnabledRep is set only after the native call returns. If that call
 						// throws, the state is left unchanged.
-						Module.mr(VideoResources);
+						Module.StartGraph(VideoResources);
 						EnabledRep=true;
 					}
 					else
 					{
-						Module.ms(VideoResources);
+						Module.StopGraph(VideoResources);
 						EnabledRep=false;
 					}
 				}
@@ -328,26 +328,26 @@ namespace ManagedCamera
 		public unsafe Size[] GetResolutionCaps()
 		{
 			// Resolutions are queried from the native resources each time this is called.
-			return Module.mq(VideoResources);
+			return Module.GetResolutionCaps(VideoResources);
 		}
 
 		/// <summary>
 		/// Synchronized locks on this, so handlers for one device run one at a time.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.Synchronized), SpecialName]
-		protected void raise_FrameCapturedBytes(object i1,
-				 VideoCaptureFrameBytesEventArgs i2)
+		protected void raise_FrameCapturedBytes(object sender,
+				 VideoCaptureFrameBytesEventArgs e)
 		{
 			if (this.FrameCapturedBytes != null)
-			 this.FrameCapturedBytes(i1,i2);
+			 this.FrameCapturedBytes(sender,e);
 		}
  
 		[MethodImpl(MethodImplOptions.Synchronized), SpecialName]
-		protected void raise_FrameCapturedBitmap(object i1,
-				 VideoCaptureFrameBitmapEventArgs i2)
+		protected void raise_FrameCapturedBitmap(object sender,
+				 VideoCaptureFrameBitmapEventArgs e)
 		{
 			if (this.FrameCapturedBitmap != null)
-			 this.FrameCapturedBitmap(i1,i2);
+			 this.FrameCapturedBitmap(sender,e);
 		}
 
 		/* Destructors */
