@@ -286,17 +286,17 @@ internal partial class Module
 
 	public static unsafe void SampleGrabberDestroy(ManagedCamera.CSampleGrabberCB* callback)
 	{
-		ManagedCamera.CSampleGrabberCB* handleSlot;
+		int* handleSlot;
 
 		// The callback object keeps its GCHandle as a 32-bit value 12 bytes in. Freeing it lets
 		// the managed target be collected, and zeroing the slot leaves no stale handle value
 		// behind.
-		handleSlot = (ManagedCamera.CSampleGrabberCB*)((byte*)callback + 12);
+		handleSlot = (int *)((byte*)callback + 12);
 		GCHandle handle;
 
-		handle=(GCHandle) new IntPtr(*((int *)handleSlot));
+		handle=(GCHandle) new IntPtr(*handleSlot);
 		handle.Free();
-		*((int *)handleSlot) = 0;
+		*handleSlot = 0;
 	}
 
 	public static unsafe int DllMain(
@@ -459,13 +459,13 @@ internal partial class Module
 
 			switch (ch)
 			{
-			case 92:
+			case '\\':
 				fileName = next;
 				break;
-			case 47:
+			case '/':
 				fileName = next;
 				break;
-			case 58:
+			case ':':
 				fileName = next;
 				break;
 			}
@@ -493,7 +493,7 @@ internal partial class Module
 			if (-1073741801!=Marshal.GetExceptionCode())
 				error = -2147467259;
 			else
-				error = -2147024882;
+				error = E_OUTOFMEMORY;
 
 
 			result = error;

@@ -50,7 +50,7 @@ internal unsafe partial class Module
 	/// </summary>
 	public static int IsEqualGUID(_GUID* rguid1, _GUID* rguid2)
 	{
-		return memcmp((void*)rguid1, (void*)rguid2, 16u) == 0 ? 1 : 0;
+		return memcmp(rguid1, rguid2, 16u) == 0 ? 1 : 0;
 	}
 
 	public static int GuidEquals(_GUID* guidOne, _GUID* guidOther)

@@ -39,7 +39,7 @@ namespace ManagedCamera
 			buffer.Initialize();
 			BytesRep = buffer;
 
-			source = (IntPtr)((void *)pBuffer);
+			source = (IntPtr)pBuffer;
 			Marshal.Copy(source, BytesRep, 0, lBufferSize);
 
 			SampleTimeRep = dblSampleTime;
@@ -246,16 +246,14 @@ namespace ManagedCamera
 		internal unsafe void OnSample(double dblSampleTime,
 				byte* pBuffer, int lBufferSize)
 		{
-			Size current;
 			Size resolution;
 
-			current = Resolution;
-			resolution = current;
+			resolution = Resolution;
 
 			// A frame is raised only when its size equals width * height * 3 bytes at the current
 			// resolution. For 640x480 that is 921600 bytes. Frames of any other size are dropped
 			// without notice.
-			if ((((((resolution.Width) * ((resolution.Height))) * ((3))))==lBufferSize))
+			if (resolution.Width * resolution.Height * 3 == lBufferSize)
 			{
 				if (FrameCapturedBytes != null)
 				{

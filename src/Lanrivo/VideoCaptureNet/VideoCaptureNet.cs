@@ -47,11 +47,9 @@ namespace Lanrivo.VideoCaptureNet
 		/// </summary>
 		unsafe public Bitmap GetBitmap()
 		{
-			Bitmap result = null;
-			result = new Bitmap(ResolutionRep. Width, ResolutionRep.Height, PixelFormat.Format24bppRgb);
+			Bitmap result = new Bitmap(ResolutionRep.Width, ResolutionRep.Height, PixelFormat.Format24bppRgb);
 			int bytesCount =  ResolutionRep.Width * ResolutionRep.Height * 3;
-			BitmapData data = null;
-			data = result.LockBits(new Rectangle(0, 0, result.Width, result.Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
+			BitmapData data = result.LockBits(new Rectangle(0, 0, result.Width, result.Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
 			IntPtr ptr = data.Scan0;
 
 			byte *bytePtr = (byte*)ptr.ToPointer();
@@ -136,8 +134,7 @@ namespace Lanrivo.VideoCaptureNet
 		/// </summary>
 		public static VideoCaptureDeviceDesc GetDefaultDeviceDesc()
 		{
-			VideoCaptureDeviceDesc [] descs = null;
-			descs = VideoCaptureDeviceDesc.GetAvailableDeviceDescs();
+			VideoCaptureDeviceDesc [] descs = VideoCaptureDeviceDesc.GetAvailableDeviceDescs();
 			if (descs.Length == 0)
 				return null;
 			else
@@ -431,7 +428,7 @@ namespace Lanrivo.VideoCaptureNet
 			if (VideoResources != null)
 			{
 				CUSBCamera.FMDestroyDevice(VideoResources);
-				unsafe { VideoResources = (UnmanagedVideoResources *)0; }
+				VideoResources = null;
 				DisposedRep = true;
 			} // if VideoResources
 		} // DestroyUnmanagedResources
@@ -453,12 +450,10 @@ namespace Lanrivo.VideoCaptureNet
 		/// </summary>
 		internal void DisposeAndThrowException(String exceptionText)
 		{
-			System.InvalidOperationException ex = null;
 			DisposedRep = true;
 			Enabled = false;
 			Dispose();
-			ex = new System.InvalidOperationException(exceptionText);
-			throw ex;
+			throw new System.InvalidOperationException(exceptionText);
 		} // DisposeAndThrowException
 
 
@@ -572,8 +567,7 @@ namespace Lanrivo.VideoCaptureNet
 		/// </summary>
 		unsafe public Size [] GetResolutionCaps()
 		{
-			Size [] sizes = CUSBCamera.FMGetResolutionCaps(VideoResources);
-			return sizes;
+			return CUSBCamera.FMGetResolutionCaps(VideoResources);
 		} // GetResolutionCaps
 
 
@@ -589,8 +583,7 @@ namespace Lanrivo.VideoCaptureNet
 		/// </summary>
 		public static VideoCaptureDevice GetDefaultDevice()
 		{
-			VideoCaptureDeviceDesc[] descs = null;
-			descs = VideoCaptureDeviceDesc.GetAvailableDeviceDescs();
+			VideoCaptureDeviceDesc[] descs = VideoCaptureDeviceDesc.GetAvailableDeviceDescs();
 			if (descs.Length == 0)
 				return null;
 			else
